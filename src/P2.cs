@@ -77,6 +77,8 @@ public class P2 : NetworkBehaviour
         else if (dir == Vector2.right) anim.SetInteger("direction", 1);
         else if (dir == Vector2.up) anim.SetInteger("direction", 2);
         else if (dir == Vector2.left) anim.SetInteger("direction", 3);
+        this.energy = energy;
+        this.maxEnergy = maxEnergy;
         heroUI.SetEnergy(energy, maxEnergy);
     }
 
