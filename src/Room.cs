@@ -15,7 +15,7 @@ public class Room : NetworkBehaviour
     public GameObject[] Walls;
     public GameObject[] Doors;
 
-    private int isValid;
+    private int roomOverlaps;
     private int roomNumber;
     private short rotation;
 
@@ -130,7 +130,7 @@ public class Room : NetworkBehaviour
             allWallsValid = allWallsValid && wall.GetComponent<EntranceMaker>().IsValid();
         }
 
-        if (isValid == 0 && allEntrancesValid && allWallsValid)
+        if (roomOverlaps == 0 && allEntrancesValid && allWallsValid)
         {
             gameObject.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 1f);
         }
@@ -139,7 +139,7 @@ public class Room : NetworkBehaviour
             gameObject.GetComponent<SpriteRenderer>().color = new Color(1f, .5f, .5f, 0.7f);
         }
 
-        if (Input.GetMouseButton(0) && isValid == 0 && allEntrancesValid && allWallsValid)
+        if (Input.GetMouseButton(0) && roomOverlaps == 0 && allEntrancesValid && allWallsValid)
         {
             GameObject.Find("Deck Controller").GetComponent<CardDeckController>().SetOnHandReferenct(null);
             cardReference.GetComponent<Card>().PlayTilesCard();
@@ -180,7 +180,7 @@ public class Room : NetworkBehaviour
         if (other.gameObject.tag != "room")
             return;
 
-        isValid++;
+        roomOverlaps++;
     }
 
     private void OnTriggerExit2D(Collider2D other)
@@ -188,7 +188,7 @@ public class Room : NetworkBehaviour
         if (other.gameObject.tag != "room")
             return;
 
-        isValid--;
+        roomOverlaps--;
     }
 
     private System.Collections.IEnumerator DeleteRoom()
