@@ -77,8 +77,7 @@ public class MasterGameManager : NetworkBehaviour
             newRoom.GetComponent<Room>().SetEntrance(count);
         }
 
-        var effectCount = effects.Length;
-        for (var count = 0; count < effectCount; count++)
+        for (var count = 0; count < effects.Length; count++)
             if (effects[count] != -1)
                 newRoom.GetComponent<Room>().SetEffects(effectsUIPrefabs[effects[count]], count);
 

@@ -67,9 +67,8 @@ public class P2 : NetworkBehaviour
     [ClientRpc]
     private void MoveClientRpc(Vector2 newPosition, short energy, short maxEnergy)
     {
-        Vector2 dir = default;
         Vector2 movement = newPosition - (Vector2)transform.position;
-        dir = movement.normalized;
+        Vector2 dir = movement.normalized;
 
         transform.position = newPosition;
 

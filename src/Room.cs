@@ -71,8 +71,8 @@ public class Room : NetworkBehaviour
         var effectUI = Instantiate(effect.GetComponent<EffectUI>().effectPrefab, transform, false);
         const float height = 0.5f;
         effectUI.transform.localPosition = new Vector3(-height + index % 3 * 0.5f,
-            height - Mathf.FloorToInt(index / 3) * 0.5f, 0);
-        effectUI.transform.parent = transform.Find("Effects").transform;
+            height - index / 3 * 0.5f, 0);
+        effectUI.transform.parent = transform.Find("Effects");
     }
 
     public void SetCardReference(GameObject cardReference)

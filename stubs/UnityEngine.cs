@@ -197,7 +197,6 @@ public record struct Color(float r, float g, float b, float a = 1)
 public static class Mathf
 {
     public static int Min(int a, int b) => Math.Min(a, b);
-    public static int FloorToInt(float f) => (int)MathF.Floor(f);
 }
 
 public enum KeyCode { W, A, S, D, R }
